@@ -16,7 +16,7 @@ public class ARBundlePath
     public static string ARSearch = RemoteHost + "/api/res/ar/search";
     public static string ARType = RemoteHost + "/api/res/ARCatalog_list";
     public static string ARRecommend = RemoteHost + "/api/res/AR_recommend_list";
-    public static string ARDownload = RemoteHost + "api/res/ar/download";
+    public static string ARDownload = RemoteHost + "/api/res/ar/download";
     public static string ARCheck = RemoteHost + "/api/res/ar/check";
 
     /// <summary>
