@@ -141,7 +141,7 @@ public static class Scenes
         var panel = Add<ARBundlePanel>("ARBundlePanel", canvas);
         ui.arBundlePanel = panel;
         panel.LocalBtn = Btn("LocalButton", bottom, null, "已下载");
-        panel.shopBtn = Btn("ShopButton", bottom, null, "商店");
+        panel.shopBtn = Btn("ShopButton", bottom, () => ui.ShowARItemPanel("在线资源"), "商店");
         panel.btnGroup = bottom.gameObject;
         var shown = Make("ShowPanel", panel.transform, false).transform;
         panel.showARBundlePanel = shown.gameObject;
