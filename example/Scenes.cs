@@ -122,7 +122,7 @@ public static class Scenes
         search.searchBtn = Btn("SearchButton", canvas, null, "搜索");
 
         // The category panel.
-        var typePanel = Add<ARTypePanel>("TypePanel", canvas, false);
+        var typePanel = Add<ARTypePanel>("TypePanel", canvas);
         ui.arTypePanel = typePanel.gameObject;
         var typeContent = Make("TypeContent", typePanel.transform).transform;
         typePanel.content = typeContent;
