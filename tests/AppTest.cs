@@ -127,6 +127,19 @@ public abstract class AppTest : IDisposable
         RunUntil(() => Manager.ARItems.Any(i => i.name == name));
     }
 
+    /// <summary>Any object of that name, active or not.</summary>
+    protected static GameObject Any(string name) { return Player.Objects().First(o => o.name == name); }
+
+    protected static string Title() { var t = Find("PanelTitle"); return t == null ? null : t.GetComponent<Text>().text; }
+
+    protected static ARItemPanel Row(string name)
+    {
+        return FindAll("ARItemRow(Clone)").Select(o => o.GetComponent<ARItemPanel>()).First(p => p.nameText.text == name);
+    }
+
+    /// <summary>Main open, and both the update check and the recommendations answered.</summary>
+    protected static void Settle() { RunUntil(() => FindAll("RecommendTile(Clone)").Length == 2); }
+
     protected static string[] ActivityCalls()
     {
         return new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity")

@@ -5,14 +5,6 @@ using Xunit;
 
 public class LibraryRuleTests : AppTest
 {
-    static GameObject Any(string name) { return Player.Objects().First(o => o.name == name); }
-
-    static string Title() { var t = Find("PanelTitle"); return t == null ? null : t.GetComponent<Text>().text; }
-
-    static ARItemPanel Row(string name) { return FindAll("ARItemRow(Clone)").Select(o => o.GetComponent<ARItemPanel>()).First(p => p.nameText.text == name); }
-
-    static void Settle() { RunUntil(() => FindAll("RecommendTile(Clone)").Length == 2); }
-
     [Fact]
     public void ARListDropsItemsWithoutAnIdAndLooksInTheRecommendationsOnlyWhenAsked()
     {

@@ -6,18 +6,9 @@ using Xunit;
 
 public class LibraryTests : AppTest
 {
-    static GameObject Any(string name) { return Player.Objects().First(o => o.name == name); }
-
-    static string Title() { var t = Find("PanelTitle"); return t == null ? null : t.GetComponent<Text>().text; }
-
-    static ARItemPanel Row(string name) { return FindAll("ARItemRow(Clone)").Select(o => o.GetComponent<ARItemPanel>()).First(p => p.nameText.text == name); }
-
     static string Model() { return Browser.transform.GetChild(0).name; }
 
     static AudioSource Audio { get { return Get<AudioSource>("UIManager"); } }
-
-    // Main open and both the update check and the recommendations answered.
-    static void Settle() { RunUntil(() => FindAll("RecommendTile(Clone)").Length == 2); }
 
     // The tile's item must be in the handler's last fetched list, which the update check may have replaced.
     static void RecommendedInWebList()
