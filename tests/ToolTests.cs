@@ -28,7 +28,7 @@ public class ToolTests : AppTest
         gimbal.OnPointerDown(new PointerEventData(null));
         Player.Mouse(new Vector3(110, 100, 0), true);
         gimbal.OnDrag(new PointerEventData(null));
-        Assert.Equal(360f - 50 * 10 / 30f, Browser.transform.rotation.eulerAngles.y, 2);
+        Assert.True(Browser.transform.rotation == Quaternion.Euler(0, -50 * 10 / 30f, 0));
         var dragged = Browser.transform.rotation;
         Assert.True(dragged != before);
         gimbal.OnPointerUp(new PointerEventData(null));
@@ -39,11 +39,11 @@ public class ToolTests : AppTest
         var turned = Make<HorizonRotation>("Turned").transform;
         Player.Touch(new Vector2(100, 100), new Vector2(5, 0));
         Frames(1);
-        Assert.Equal(355f, turned.rotation.eulerAngles.y, 2);
+        Assert.True(turned.rotation == Quaternion.Euler(0, -5, 0));
         Player.Touch(new Vector2(100, 100), new Vector2(5, 0));
         Player.Touch(new Vector2(300, 100), new Vector2(5, 0));
         Frames(1);
-        Assert.Equal(355f, turned.rotation.eulerAngles.y, 2);
+        Assert.True(turned.rotation == Quaternion.Euler(0, -5, 0));
 
         var content = (RectTransform)Find("RecommendContent").transform;
         var left = Get<ScrollButton>("ScrollLeftButton");

@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 
-        public static object FromJson(string json, Type type)
+        static object FromJson(string json, Type type)
         {
             using (JsonDocument doc = Parse(json))
             {

@@ -34,7 +34,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public string method { get; set; } = "GET";
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
@@ -56,7 +55,7 @@ namespace UnityEngine.Networking
                 {
                     using (HttpResponseMessage response = await client.Value.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                     {
-                        responseCode = (long)response.StatusCode;
+                        int status = (int)response.StatusCode;
                         op.total = response.Content.Headers.ContentLength ?? -1;
                         var body = new MemoryStream();
                         using (Stream s = await response.Content.ReadAsStreamAsync())
@@ -70,7 +69,7 @@ namespace UnityEngine.Networking
                             }
                         }
                         downloadHandler.data = body.ToArray();
-                        if (responseCode >= 400) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                        if (status >= 400) error = "HTTP/1.1 " + status + " " + response.ReasonPhrase;
                     }
                 }
             }

@@ -200,7 +200,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         [SerializeField] Vector3 m_LocalPosition;
@@ -216,8 +216,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return children[index]; }
 
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 
         public Vector3 position
@@ -225,8 +223,6 @@ namespace UnityEngine
             get { return parentTransform == null ? m_LocalPosition : parentTransform.position + m_LocalPosition; }
             set { m_LocalPosition = parentTransform == null ? value : value - parentTransform.position; }
         }
-
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 
         public Quaternion rotation
         {
@@ -304,7 +300,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -322,8 +317,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.stopped = true;
         }
-
-        public void StopAllCoroutines() { Player.StopAll(this); }
 
         public static void print(object message) { Debug.Log(message); }
     }

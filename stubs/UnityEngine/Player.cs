@@ -47,15 +47,12 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None, Escape, Space, Return }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum KeyCode { None, Escape }
 
     public struct Touch
     {
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public static class Input
@@ -90,7 +87,7 @@ namespace UnityEngine
         /// <summary>Feeds a touch at this position (and moving by delta) for the next frame.</summary>
         public static void Touch(Vector2 position, Vector2 delta = default)
         {
-            Input.touchList.Add(new Touch { position = position, deltaPosition = delta, phase = TouchPhase.Began });
+            Input.touchList.Add(new Touch { position = position, deltaPosition = delta });
         }
 
         /// <summary>Sets the mouse for the next frame; a release after a press reports the button up.</summary>

@@ -26,7 +26,7 @@ namespace UnityEngine
         static readonly uint[] CrcTable = MakeCrcTable();
         byte[] pixels; // RGBA, 4 bytes a pixel, bottom row first (Unity's order)
 
-        public TextureFormat format { get; private set; }
+        TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
