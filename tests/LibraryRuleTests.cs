@@ -46,6 +46,9 @@ public class LibraryRuleTests : AppTest
                 Assert.False(File.Exists(Saved + f), f);
             Assert.DoesNotContain(Manager.ARItems, i => i.arId > 90);
             Assert.DoesNotContain(SavedList(), i => i.arId > 90);
+            Manager.DownloadARBundle(99, true);
+            Assert.Contains("Download Error:arId 99 no such ARBundle", Log);
+            Assert.Null(Manager.GetARBundleDownloader(99));
         }
         finally { File.Delete(small); }
     }
