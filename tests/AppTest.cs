@@ -59,9 +59,9 @@ public abstract class AppTest : IDisposable
         RunUntil(() => Log.Contains("need to be updated") && Browser.CurrentARItem != null);
     }
 
-    protected static void Frames(int count, float deltaTime = 1f / 30f)
+    protected static void Frames(int count)
     {
-        for (int i = 0; i < count; i++) Player.Frame(deltaTime);
+        for (int i = 0; i < count; i++) Player.Frame();
     }
 
     /// <summary>Runs frames until the condition holds (the server answers in the background).</summary>

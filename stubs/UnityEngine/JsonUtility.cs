@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -92,8 +91,7 @@ namespace UnityEngine
 
         static object Create(Type t)
         {
-            try { return Activator.CreateInstance(t, true); } // field initializers run
-            catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+            return Activator.CreateInstance(t, true); // field initializers run
         }
 
         static void WriteObject(Utf8JsonWriter w, object obj, int depth)
@@ -114,14 +112,8 @@ namespace UnityEngine
             TypeCode c = Type.GetTypeCode(t);
             if (c == TypeCode.String) w.WriteStringValue((string)v ?? "");
             else if (c == TypeCode.Boolean) w.WriteBooleanValue((bool)v);
-            else if (c == TypeCode.Single || c == TypeCode.Double)
-            {
-                double d = Convert.ToDouble(v);
-                if (!double.IsFinite(d)) w.WriteStringValue(d.ToString(CultureInfo.InvariantCulture)); // "NaN", read back
-                else if (c == TypeCode.Single) w.WriteNumberValue((float)v);
-                else w.WriteNumberValue(d);
-            }
-            else if (c == TypeCode.UInt64) w.WriteNumberValue(Convert.ToUInt64(v));
+            else if (c == TypeCode.Single) w.WriteNumberValue((float)v);
+            else if (c == TypeCode.Double) w.WriteNumberValue((double)v);
             else if (IsLeaf(t)) w.WriteNumberValue(Convert.ToInt64(v));
             else if (t.IsArray || IsList(t))
             {
@@ -161,16 +153,14 @@ namespace UnityEngine
             }
             if (c == TypeCode.Single || c == TypeCode.Double)
             {
-                if (!(k == JsonValueKind.Number ? v.TryGetDouble(out double d)
-                        : double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))) return false;
+                if (k != JsonValueKind.Number || !v.TryGetDouble(out double d)) return false;
                 r = c == TypeCode.Single ? (object)(float)d : d;
                 return true;
             }
             if (IsLeaf(t))
             {
                 if (k != JsonValueKind.Number || !v.TryGetDecimal(out decimal m)) return false;
-                try { r = Convert.ChangeType(decimal.Truncate(m), c, CultureInfo.InvariantCulture); }
-                catch (OverflowException) { return false; }
+                r = Convert.ChangeType(decimal.Truncate(m), c, CultureInfo.InvariantCulture);
                 if (t.IsEnum) r = Enum.ToObject(t, r);
                 return true;
             }
