@@ -64,7 +64,7 @@ public class ARItemBrowser : MonoBehaviour
             oriCurrentId = IndexToId(currentIndex);
         }
 
-        itemList = arItems;
+        itemList = new List<ARItem>(arItems);
 
         //清除原始缓存
         foreach (GameObject obj in idToGameObjectDict.Values)

@@ -266,7 +266,7 @@ public class ARItemPanel : MonoBehaviour
         }
         if (rightBtn != null)
         {
-            rightBtn.onClick.AddListener(Delete);
+            rightBtn.onClick.AddListener(() => { arBundlePanel.PopupConfirmWindow(id, Delete); });
         }
         downloadIcon.sprite = downloaded;
         if (thumbnailBtn != null)

@@ -44,6 +44,7 @@ public class Test_Brower : MonoBehaviour
         if (listItems.Count>0)
         {
             m_animalNum = 0;
+            DestroyAnimals(m_animalNum);
             DisplayAnimals(m_animalNum);
         }
         else

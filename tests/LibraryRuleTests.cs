@@ -76,25 +76,28 @@ public class LibraryRuleTests : AppTest
     }
 
     [Fact]
-    public void DeletingTheShownItemShowsAnotherAndReportsTheDeleteOnce()
+    public void DeletingTheShownItemShowsAnotherWithItsTitleAndNarrationAndReportsTheDeleteOnce()
     {
         OpenMain();
         Settle();
         DownloadFromShop("小狗");
+        DownloadFromShop("小猫");
         Tap("NextButton");
         Assert.Equal(2, Browser.CurrentARItem.arId);
         Tap("DescriptionButton");
         Tap("LocalButton");
         Frames(1);
         Row("小狗").rightBtn.onClick.Invoke();
-        Assert.Equal(1, Browser.CurrentARItem.arId);
-        Assert.Equal("mouse(Clone)", Browser.transform.GetChild(0).name);
-        Assert.Equal("老鼠", TextOf("Title"));
+        Tap("YesButton");
+        ARItem shown = Browser.CurrentARItem;
+        Assert.NotEqual(2, shown.arId);
+        Assert.Equal(shown.prefabPath + "(Clone)", Browser.transform.GetChild(0).name);
+        Assert.Equal(shown.name, TextOf("Title"));
+        Assert.StartsWith(shown.prefabPath + "_", Get<AudioSource>("UIManager").clip.name);
         // The switch caused by the delete leaves the description open: the UI took the report.
         Assert.NotNull(Find("IntroducePanel"));
         Assert.False(Browser.IsDeleteARItem());
         Tap("NextButton");
-        Assert.Equal(1, Browser.CurrentARItem.arId);
         Assert.Null(Find("IntroducePanel"));
     }
 

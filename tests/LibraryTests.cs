@@ -165,7 +165,7 @@ public class LibraryTests : AppTest
     }
 
     [Fact]
-    public void LocalListShowsDownloadedItemsAndDeleteRemovesOne()
+    public void LocalListDeletesAnItemOnlyThroughTheConfirmWindowsYesOnce()
     {
         OpenMain();
         Settle();
@@ -176,6 +176,15 @@ public class LibraryTests : AppTest
         Assert.Equal(new[] { "老鼠", "小猫" }, RowNames());
         Assert.All(FindAll("RowRightText"), t => Assert.Equal("删除", t.GetComponent<Text>().text));
         Row("小猫").rightBtn.onClick.Invoke();
+        Tap("NoButton");
+        Assert.Null(Find("ConfirmWindow"));
+        Assert.Equal(new[] { "老鼠", "小猫" }, RowNames());
+        Row("小猫").rightBtn.onClick.Invoke();
+        var yes = Get<Button>("YesButton");
+        Tap("YesButton");
+        Assert.Null(Find("ConfirmWindow"));
+        yes.onClick.Invoke();
+        Assert.Equal(2, Log.Split("删除AR资源包：3").Length);
         Assert.Equal(new[] { "老鼠" }, RowNames());
         Assert.False(File.Exists(Saved + "targets/3.png") || File.Exists(Saved + "bundles/3.ab"));
         Assert.DoesNotContain(SavedList(), i => i.arId == 3);

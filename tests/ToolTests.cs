@@ -85,24 +85,6 @@ public class ToolTests : AppTest
     }
 
     [Fact]
-    public void ConfirmWindowRunsTheActionOnceOnYesAndNotOnNo()
-    {
-        OpenMain();
-        var panel = Get<ARBundlePanel>("ARBundlePanel");
-        int yes = 0, no = 0;
-        panel.PopupConfirmWindow(1, () => yes++);
-        var yesButton = Get<UnityEngine.UI.Button>("YesButton");
-        Tap("YesButton");
-        Assert.True(yes == 1 && Find("ConfirmWindow") == null);
-        yesButton.onClick.Invoke();
-        Assert.Equal(1, yes);
-        panel.PopupConfirmWindow(2, () => no++);
-        Assert.NotNull(Find("ConfirmWindow"));
-        Tap("NoButton");
-        Assert.True(no == 0 && Find("ConfirmWindow") == null);
-    }
-
-    [Fact]
     public void TestWritesTheEncryptedListIntoDataPath()
     {
         string file = Application.dataPath + "/jjjjj.txt";
@@ -128,7 +110,7 @@ public class ToolTests : AppTest
     }
 
     [Fact]
-    public void TestBrowerShowsTheFirstLocalItemAndTurnsBothWays()
+    public void TestBrowerShowsOneModelTurnsBothWaysAndStartsAgainOnALoad()
     {
         OpenMain();
         var detail = Make<ARItemDetail>("Detail");
@@ -148,6 +130,8 @@ public class ToolTests : AppTest
         Assert.Equal("mouse(Clone)", model());
         brower.turnAnimalLef();
         Assert.Equal("cat(Clone)", model());
+        Manager.LoadARItem();
+        Assert.Equal("mouse(Clone)", model());
     }
 
     [Fact]
