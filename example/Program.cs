@@ -1,5 +1,6 @@
 // The host's part: sets the paths, registers the scenes and loads "Start", runs frames at about 30 a second
-// and reads typed commands, one a line: tap NAME [N], type NAME TEXT, touch X Y, back, wait SECONDS, screen, quit.
+// and reads typed commands, one a line: tap NAME [N], type NAME TEXT, touch X Y, back, pause, resume,
+// network off|on, wait SECONDS, screen, quit.
 // Usage: Example [PERSISTENT_DATA_DIR] [--android]
 using System;
 using System.Collections.Concurrent;
@@ -81,6 +82,14 @@ static class Program
                 case "back":
                     Player.KeyDown(KeyCode.Escape);
                     break;
+                case "pause":
+                case "resume":
+                    Player.Pause(words[0] == "pause");
+                    break;
+                case "network":
+                    if (words[1] != "off" && words[1] != "on") throw new FormatException();
+                    Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+                    break;
                 case "wait":
                     waitUntil = Time.time + float.Parse(words[1], CultureInfo.InvariantCulture);
                     break;
@@ -96,7 +105,7 @@ static class Program
         }
         catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
         {
-            Console.WriteLine("usage: tap NAME [N] | type NAME TEXT | touch X Y | back | wait SECONDS | screen | quit");
+            Console.WriteLine("usage: tap NAME [N] | type NAME TEXT | touch X Y | back | pause | resume | network off|on | wait SECONDS | screen | quit");
         }
         catch (Exception e)
         {
@@ -119,6 +128,8 @@ static class Program
         if (raw != null && raw.enabled && raw.texture != null) line.Append(" [texture " + raw.texture.name + " " + raw.texture.width + "x" + raw.texture.height + "]");
         var toggle = t.GetComponent<Toggle>();
         if (toggle != null && toggle.isOn) line.Append(" (on)");
+        var audio = t.GetComponent<AudioSource>();
+        if (audio != null && audio.isPlaying) line.Append(" (playing " + audio.clip.name + ")");
         Console.WriteLine(line);
         for (int i = 0; i < t.childCount; i++)
             if (t.GetChild(i).gameObject.activeSelf) Print(t.GetChild(i), depth + 1);

@@ -203,7 +203,7 @@ namespace UnityEngine
     {
         static readonly AndroidJavaObject currentActivity = new AndroidJavaObject();
 
-        /// <summary>Every Call made on this object, in order: the method name and its arguments.</summary>
+        /// <summary>Every Call made on this object, in order: the method name and its arguments. Each is logged too.</summary>
         public readonly List<KeyValuePair<string, object[]>> Calls = new List<KeyValuePair<string, object[]>>();
 
         AndroidJavaObject() { }
@@ -215,7 +215,11 @@ namespace UnityEngine
             return fieldName == "currentActivity" ? (T)(object)currentActivity : default(T);
         }
 
-        public void Call(string methodName, params object[] args) { Calls.Add(new KeyValuePair<string, object[]>(methodName, args)); }
+        public void Call(string methodName, params object[] args)
+        {
+            Debug.Log("Android: " + methodName + "(" + string.Join(", ", args) + ")");
+            Calls.Add(new KeyValuePair<string, object[]>(methodName, args));
+        }
 
         public T Call<T>(string methodName, params object[] args)
         {
