@@ -1,5 +1,4 @@
 // The host's part: the app's two scenes, built and wired as the editor's inspector would.
-using System;
 using EasyAR;
 using UnityEngine;
 using UnityEngine.Events;

@@ -45,9 +45,17 @@ public abstract class AppTest : IDisposable
 
     protected string Log { get { return log.ToString(); } }
 
+    /// <summary>How many lines of the log are exactly this line.</summary>
+    protected static int Count(string log, string line) { return log.Split('\n').Count(l => l.TrimEnd('\r') == line); }
+
     protected static ARBundleManager<ARItem> Manager { get { return ARBundleManager<ARItem>.Instance; } }
 
     protected static ARItemBrowser Browser { get { return UnityEngine.Object.FindObjectOfType<ARItemBrowser>(); } }
+
+    /// <summary>The name of the model the browser shows.</summary>
+    protected static string Model() { return Browser.transform.GetChild(0).name; }
+
+    protected static AudioSource Audio { get { return Get<AudioSource>("UIManager"); } }
 
     /// <summary>Starts the app as a person does: the Start scene copies the list, its button opens Main, and
     /// the AR library loads and checks for updates.</summary>

@@ -91,9 +91,9 @@ public class LibraryRuleTests : AppTest
         Tap("YesButton");
         ARItem shown = Browser.CurrentARItem;
         Assert.NotEqual(2, shown.arId);
-        Assert.Equal(shown.prefabPath + "(Clone)", Browser.transform.GetChild(0).name);
+        Assert.Equal(shown.prefabPath + "(Clone)", Model());
         Assert.Equal(shown.name, TextOf("Title"));
-        Assert.StartsWith(shown.prefabPath + "_", Get<AudioSource>("UIManager").clip.name);
+        Assert.StartsWith(shown.prefabPath + "_", Audio.clip.name);
         // The switch caused by the delete leaves the description open: the UI took the report.
         Assert.NotNull(Find("IntroducePanel"));
         Assert.False(Browser.IsDeleteARItem());
@@ -110,7 +110,7 @@ public class LibraryRuleTests : AppTest
         Assert.Equal(1, Browser.CurrentARItem.arId);
         Type("SearchField", "小狗");
         RunUntil(() => Browser.CurrentARItem.arId == 2);
-        Assert.Equal("dog(Clone)", Browser.transform.GetChild(0).name);
+        Assert.Equal("dog(Clone)", Model());
         Assert.False(Any("DownloadPanel").activeSelf);
         Assert.Null(Find("ShowPanel"));
         Tap("ShopButton");

@@ -6,10 +6,6 @@ using Xunit;
 
 public class LibraryTests : AppTest
 {
-    static string Model() { return Browser.transform.GetChild(0).name; }
-
-    static AudioSource Audio { get { return Get<AudioSource>("UIManager"); } }
-
     // The tile's item must be in the handler's last fetched list, which the update check may have replaced.
     static void RecommendedInWebList()
     {
@@ -184,7 +180,7 @@ public class LibraryTests : AppTest
         Tap("YesButton");
         Assert.Null(Find("ConfirmWindow"));
         yes.onClick.Invoke();
-        Assert.Equal(2, Log.Split("删除AR资源包：3").Length);
+        Assert.Equal(1, Count(Log, "删除AR资源包：3"));
         Assert.Equal(new[] { "老鼠" }, RowNames());
         Assert.False(File.Exists(Saved + "targets/3.png") || File.Exists(Saved + "bundles/3.ab"));
         Assert.DoesNotContain(SavedList(), i => i.arId == 3);

@@ -24,7 +24,7 @@ public class StartTests : AppTest
         OpenMain();
         Assert.Equal(new[] { 1 }, Manager.ARItems.Select(i => i.arId));
         Assert.Equal("老鼠", Browser.CurrentARItem.name);
-        Assert.Equal("mouse(Clone)", Browser.transform.GetChild(0).name);
+        Assert.Equal("mouse(Clone)", Model());
         Assert.Equal("老鼠", TextOf("Title"));
     }
 

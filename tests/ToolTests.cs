@@ -11,8 +11,6 @@ public class ToolTests : AppTest
 
     static T Make<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 
-    static int Count(string log, string line) { return log.Split('\n').Count(l => l.TrimEnd('\r') == line); }
-
     static IEnumerator Steps(int frames, int[] done, int i)
     {
         for (int n = 0; n < frames; n++) { done[i]++; yield return null; }

@@ -24,10 +24,7 @@ namespace UnityEngine
         {
             using (JsonDocument doc = Parse(json))
             {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object || IsLeaf(type) || type.IsArray || IsList(type) || type.IsAbstract)
-                    throw new ArgumentException("JSON must represent an object type.");
-                if (typeof(Object).IsAssignableFrom(type))
-                    throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
                 object obj = Create(type);
                 Fill(obj, doc.RootElement, 0);
                 return obj;

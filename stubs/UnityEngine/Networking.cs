@@ -31,10 +31,10 @@ namespace UnityEngine.Networking
     {
         static readonly Lazy<HttpClient> client = new Lazy<HttpClient>(() => new HttpClient());
 
-        public string url { get; set; }
-        public string method { get; set; } = "GET";
+        public string url { get; private set; }
+        public string method { get; } = "GET";
         public string error { get; private set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
 

@@ -293,7 +293,6 @@ namespace UnityEngine
                 Player.Sync(gameObject);
             }
         }
-
     }
 
     public class MonoBehaviour : Behaviour

@@ -3,6 +3,7 @@ using System;
 using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
+using System.IO.Hashing;
 using System.Text;
 
 namespace UnityEngine
@@ -23,7 +24,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-        static readonly uint[] CrcTable = MakeCrcTable();
         byte[] pixels; // RGBA, 4 bytes a pixel, bottom row first (Unity's order)
 
         TextureFormat format;
@@ -147,22 +147,8 @@ namespace UnityEngine
             PutBE(b, 0, data.Length);
             Encoding.ASCII.GetBytes(type, 0, 4, b, 4);
             Buffer.BlockCopy(data, 0, b, 8, data.Length);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < 8 + data.Length; i++) crc = CrcTable[(crc ^ b[i]) & 0xFF] ^ (crc >> 8);
-            PutBE(b, 8 + data.Length, (int)~crc);
+            PutBE(b, 8 + data.Length, (int)Crc32.HashToUInt32(b.AsSpan(4, 4 + data.Length)));
             s.Write(b, 0, b.Length);
-        }
-
-        static uint[] MakeCrcTable()
-        {
-            var t = new uint[256];
-            for (uint n = 0; n < 256; n++)
-            {
-                uint c = n;
-                for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-                t[n] = c;
-            }
-            return t;
         }
     }
 }
