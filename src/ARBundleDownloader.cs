@@ -70,7 +70,7 @@ public class ARBundleDownloader<T> where T:ARItemBase
 
     IEnumerator DownloadFile(string fullFileName, bool isUpdateProgress)
     {
-        UnityWebRequest request = UnityWebRequest.Get(ARBundlePath.RemotePath + fullFileName);
+        using UnityWebRequest request = UnityWebRequest.Get(ARBundlePath.RemotePath + fullFileName);
 
         var ao = request.SendWebRequest();
         while (!ao.isDone)

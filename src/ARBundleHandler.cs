@@ -250,11 +250,11 @@ public class ARBundleHandler<T> where T : ARItemBase
         if (typeToWebARListDict.ContainsKey(typeId))
         {
             var ar = typeToWebARListDict.GetValue(typeId);
-            if (typeToWebARListDict != null)
+            if (ar != null)
             {
                 callback(ar);
+                return;
             }
-            return;
         }
 
         string webPath = ARBundlePath.ARList;
@@ -301,8 +301,10 @@ public class ARBundleHandler<T> where T : ARItemBase
     /// </summary>
     IEnumerator AsyncGetARListFormWeb(string getPath, Action<ARList<T>> finishedCallback)
     {
-        var request = UnityWebRequest.Get(getPath);
+        using var request = UnityWebRequest.Get(getPath);
         yield return request.SendWebRequest();
+        if (string.IsNullOrEmpty(request.downloadHandler.text))
+            yield break;
         var arList = JsonUtility.FromJson<ARList<T>>(request.downloadHandler.text);
         webARList = arList;
         if (finishedCallback != null)
@@ -313,11 +315,13 @@ public class ARBundleHandler<T> where T : ARItemBase
 
     IEnumerator AsyncGetARListByTypeIdFormWeb(string getPath, Action<ARList<T>> finishedCallback, int typeId)
     {
-        var request = UnityWebRequest.Get(getPath);
+        using var request = UnityWebRequest.Get(getPath);
         yield return request.SendWebRequest();
+        if (string.IsNullOrEmpty(request.downloadHandler.text))
+            yield break;
         var arList = JsonUtility.FromJson<ARList<T>>(request.downloadHandler.text);
         webARList = arList;
-        if (typeToWebARListDict.ContainsKey(typeId) == false)
+        if (arList.code == 200 && typeToWebARListDict.ContainsKey(typeId) == false)
         {
             typeToWebARListDict.Add(typeId, webARList);
         }
@@ -343,8 +347,10 @@ public class ARBundleHandler<T> where T : ARItemBase
     /// </summary>
     IEnumerator AysncGetARTypeListFormWeb(string getPath, Action<ARBundleTypeList> finishedCallback)
     {
-        var request = UnityWebRequest.Get(getPath);
+        using var request = UnityWebRequest.Get(getPath);
         yield return request.SendWebRequest();
+        if (string.IsNullOrEmpty(request.downloadHandler.text))
+            yield break;
         var typeList = JsonUtility.FromJson<ARBundleTypeList>(request.downloadHandler.text);
         typeList.LoadThumbnail(mono);
         finishedCallback(typeList);
@@ -378,8 +384,10 @@ public class ARBundleHandler<T> where T : ARItemBase
     /// </summary>
     IEnumerator AysncCheckARItemUpdate(string getPath, List<T> originItems, Action<ARList<T>> finishedCallback)
     {
-        var request = UnityWebRequest.Get(getPath);
+        using var request = UnityWebRequest.Get(getPath);
         yield return request.SendWebRequest();
+        if (string.IsNullOrEmpty(request.downloadHandler.text))
+            yield break;
         var arList = JsonUtility.FromJson<ARList<T>>(request.downloadHandler.text);
         for (int i = 0; i < originItems.Count; i++)
         {

@@ -71,6 +71,10 @@ public class AuthorityManager
         while (!operation.isDone)
         {
         }
+        if (string.IsNullOrEmpty(www.downloadHandler.text))
+        {
+            return;
+        }
         CallbackJson callbackJson = JsonUtility.FromJson<CallbackJson>(www.downloadHandler.text);
         if (callbackJson.code == 200)
         {
@@ -81,6 +85,10 @@ public class AuthorityManager
 
             while (!operation_auth.isDone)
             {
+            }
+            if (string.IsNullOrEmpty(www_auth.downloadHandler.text))
+            {
+                return;
             }
 
             CallbackJson callbackJson_auth = JsonUtility.FromJson<CallbackJson>(www_auth.downloadHandler.text);

@@ -52,7 +52,7 @@ public class CopyARBundle : MonoBehaviour
         }
 
         //读取客户端ar资源状态的配置文件，并存储到客户端的可读可写目录
-        UnityWebRequest request = UnityWebRequest.Get(Application.streamingAssetsPath + "/AB/ARListJson.json");
+        using UnityWebRequest request = UnityWebRequest.Get(Application.streamingAssetsPath + "/AB/ARListJson.json");
         UnityWebRequestAsyncOperation ao = request.SendWebRequest();
         // Polls once per frame until the request finishes, keeping the latest progress value.
         while (ao.isDone == false)

@@ -58,6 +58,8 @@ public class CoroutineManager
 
             if (OnStopRoutine != null)
                 OnStopRoutine(CurLoadingCount + CurWaitingCount);
+
+            LoadNextRoutine();
         }
         else if (waitingDict.ContainsKey(routineID))
         {

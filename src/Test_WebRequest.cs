@@ -19,7 +19,7 @@ public class Test_WebRequest : MonoBehaviour
     public IEnumerator test()
     {
         // The Chinese query text is escaped by Unity before sending.
-        UnityWebRequest uwr = UnityWebRequest.Get("http://ar-api.example/api/res/ar_list?name=老鼠老虎小龙");
+        using UnityWebRequest uwr = UnityWebRequest.Get("http://ar-api.example/api/res/ar_list?name=老鼠老虎小龙");
         UnityWebRequestAsyncOperation ao = uwr.SendWebRequest();
         yield return ao;
         Debug.Log(ao.webRequest.method);

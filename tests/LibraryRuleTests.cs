@@ -76,6 +76,45 @@ public class LibraryRuleTests : AppTest
     }
 
     [Fact]
+    public void AnErrorListIsHandedOnButNotKeptAndAFailedSearchKeepsTheLastList()
+    {
+        OpenMain();
+        Settle();
+        string list = ARBundlePath.ARList, search = ARBundlePath.ARSearch;
+        File.WriteAllText(ServerFiles + "/busy.json", "{\"code\":500,\"message\":\"busy\",\"ARItemList\":[]}");
+        ARList<ARItem> got = null;
+        Action<ARList<ARItem>> take = l => got = l;
+        Manager.OnWebARItemLoaded += take;
+        try
+        {
+            ARBundlePath.ARList = ARBundlePath.RemoteHost + "/busy.json";
+            Manager.RefreshWebARList(2);
+            RunUntil(() => got != null);
+            Assert.Equal("busy", got.message);
+            got = null;
+            ARBundlePath.ARList = list;
+            Manager.RefreshWebARList(2);
+            RunUntil(() => got != null);
+            Assert.Equal(new[] { 4 }, got.ARItemList.Select(i => i.arId));
+            got = null;
+            ARBundlePath.ARSearch = ARBundlePath.RemoteHost + "/missing";
+            Manager.SearchWebARListByName("小猫");
+            var end = DateTime.UtcNow.AddSeconds(1);
+            RunUntil(() => DateTime.UtcNow > end);
+            Assert.Null(got);
+            Assert.DoesNotContain("Exception", Log);
+            Assert.True(Manager.WebARList.Contains(4));
+        }
+        finally
+        {
+            Manager.OnWebARItemLoaded -= take;
+            ARBundlePath.ARList = list;
+            ARBundlePath.ARSearch = search;
+            File.Delete(ServerFiles + "/busy.json");
+        }
+    }
+
+    [Fact]
     public void DeletingTheShownItemShowsAnotherWithItsTitleAndNarrationAndReportsTheDeleteOnce()
     {
         OpenMain();

@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -26,6 +29,29 @@ public class StartTests : AppTest
         Assert.Equal("老鼠", Browser.CurrentARItem.name);
         Assert.Equal("mouse(Clone)", Model());
         Assert.Equal("老鼠", TextOf("Title"));
+    }
+
+    [Fact]
+    public void WithNoServerTheAppStartsAndShowsItsLocalItem()
+    {
+        var closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        var start = new ProcessStartInfo("dotnet", "Example.dll " + Root + "/offline")
+        {
+            WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true,
+            StandardOutputEncoding = System.Text.Encoding.UTF8,
+        };
+        start.Environment["http_proxy"] = "http://127.0.0.1:" + port;
+        using var app = Process.Start(start);
+        app.StandardInput.Write("wait 1\ntap StartButton\nwait 1\nscreen\nquit\n");
+        app.StandardInput.Close();
+        string output = app.StandardOutput.ReadToEnd();
+        app.WaitForExit();
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("  mouse(Clone)", output);
+        Assert.Contains("Title \"老鼠\"", output);
     }
 
     [Fact]

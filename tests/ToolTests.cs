@@ -185,22 +185,24 @@ public class ToolTests : AppTest
         cm.OnStartRoutine += () => starts++;
         cm.OnEndRoutine += r => ends++;
         cm.OnStopRoutine += r => stops++;
-        var done = new int[4];
+        var done = new int[5];
         cm.StartCoroutine(Steps(2, done, 0));
         int b = cm.StartCoroutine(Steps(100, done, 1));
         cm.StartCoroutine(Steps(100, done, 2));
         int d = cm.StartCoroutine(Steps(100, done, 3));
         Assert.True(cm.CurLoadingCount == 2 && cm.CurWaitingCount == 2 && starts == 2);
-        Assert.Equal(new[] { 1, 1, 0, 0 }, done);
+        Assert.Equal(new[] { 1, 1, 0, 0, 0 }, done);
         cm.StopCoroutine(d);
         Assert.True(cm.CurWaitingCount == 1 && stops == 0);
         Frames(2);
         Assert.True(ends == 1 && starts == 3 && cm.CurLoadingCount == 2 && cm.CurWaitingCount == 0);
         Assert.True(done[2] > 0 && done[3] == 0);
+        cm.StartCoroutine(Steps(100, done, 4));
         cm.StopCoroutine(b);
         int stopped = done[1];
         Frames(3);
-        Assert.True(stops == 1 && cm.CurLoadingCount == 1 && done[1] == stopped);
+        // The freed slot goes to the routine waiting in the queue.
+        Assert.True(stops == 1 && starts == 4 && cm.CurLoadingCount == 2 && cm.CurWaitingCount == 0 && done[1] == stopped && done[4] > 0);
         cm.StopCoroutine(b);
         Assert.Contains("No " + b + " routine", Log);
     }
