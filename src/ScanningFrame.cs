@@ -35,13 +35,13 @@ public class ScanningFrame : MonoBehaviour
     void Update()
     {
         //扫描框沿y轴运动 
-        rectTransform.anchoredPosition3D -= Vector3.up * 2;
+        rectTransform.anchoredPosition3D -= Vector3.up * speed;
 
         //判断边界，当小于终点坐标后重置起始坐标
         if (rectTransform.anchoredPosition3D.y < endPos.y)
         {
-            // Wraps back to the top once the frame passes the bottom. At 2 units per frame, one
-            // sweep of 625.2 takes about 313 frames.
+            // Wraps back to the top once the frame passes the bottom. At the default speed of 2
+            // units per frame, one sweep of 625.2 takes about 313 frames.
             rectTransform.anchoredPosition3D = startPos;
         }
     }

@@ -104,14 +104,16 @@ public class TakePhoto : MonoBehaviour
             tex.Compress(true);
             tex.Apply();
             File.WriteAllBytes(Path_save, bytes);
+            Destroy(tex);
 
             //判断android
             if (Application.platform == RuntimePlatform.Android)
             {
                 AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-                // Passes the saved file's path to the current activity's sendBroadcast method.
-                jo.Call("sendBroadcast", new object[] { "sdcard/DCIM/ARphoto/" + filename });
+                // Broadcasts a media-scan intent for the saved file, so the gallery shows it.
+                AndroidJavaObject uri = new AndroidJavaClass("android.net.Uri").CallStatic<AndroidJavaObject>("parse", "file://" + Path_save);
+                jo.Call("sendBroadcast", new object[] { new AndroidJavaObject("android.content.Intent", "android.intent.action.MEDIA_SCANNER_SCAN_FILE", uri) });
             }
 
         }

@@ -58,8 +58,17 @@ public class WebCamera : MonoBehaviour
                 //选择朝向匹配的摄像头
                 if (item.isFrontFacing == isFront)
                 {
+                    if (_webCamera != null)
+                    {
+                        _webCamera.Stop();
+                        Destroy(_webCamera);
+                    }
                     _webCamera = new WebCamTexture(item.name, (int)cameraSize.x, (int)cameraSize.y);
                 }
+            }
+            if (_webCamera == null)
+            {
+                yield break;
             }
             //前置摄像头水平翻转
             if (isFront)

@@ -68,8 +68,13 @@ public class ViewTests : AppTest
     {
         OpenMain();
         var cam = Find("WebCamera");
+        var first = (WebCamTexture)cam.GetComponent<RawImage>().texture;
+        Tap("OpenCameraButton");
+        Frames(1);
         var rear = (WebCamTexture)cam.GetComponent<RawImage>().texture;
         Assert.True(rear.deviceName == "Rear Camera" && rear.isPlaying);
+        // Opening again releases the camera that was playing.
+        Assert.True(!first.isPlaying && first == null);
         Assert.Null(Find("Background"));
         Tap("SwitchCameraButton");
         Frames(1);
@@ -140,6 +145,13 @@ public class ViewTests : AppTest
         Assert.NotNull(Find("PhotoWindow"));
         Tap("NoAuthorityWindowOK");
         Assert.True(Find("NoAuthorityWindow") == null && Find("PhotoWindow") == null);
+        // On Android the saved photo is handed to the gallery's media scanner as an intent.
+        Application.platform = RuntimePlatform.Android;
+        Tap("PhotoButton");
+        Frames(1);
+        string saved = Directory.GetFiles("/sdcard/DCIM/ARphoto", "ARphoto-*.png").Single(f => Log.Contains("file://" + f + ")"));
+        File.Delete(saved);
+        Assert.Contains("Android: sendBroadcast(android.content.Intent(android.intent.action.MEDIA_SCANNER_SCAN_FILE, android.net.Uri.parse(file://" + saved + ")))", Log);
     }
 
     [Fact]

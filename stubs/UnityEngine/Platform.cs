@@ -1,6 +1,7 @@
 // Stand-in for Unity's platform services: Debug, Application, PlayerPrefs, Screen, Resources, AssetBundle,
 // audio, Animation, WebCamTexture and the Android bridge (AndroidJavaObject stands for the Android app around
-// the player: its currentActivity records each call and answers default values).
+// the player: its currentActivity records each call and answers default values; a Java object reads as its
+// class and arguments).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -204,9 +205,17 @@ namespace UnityEngine
         /// <summary>Every Call made on this object, in order: the method name and its arguments. Each is logged too.</summary>
         public readonly List<KeyValuePair<string, object[]>> Calls = new List<KeyValuePair<string, object[]>>();
 
+        readonly string description = "currentActivity";
+
         AndroidJavaObject() { }
 
-        protected AndroidJavaObject(string className) { }
+        /// <summary>A Java object of that class, made with these arguments; it reads as "class(arguments)".</summary>
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            description = args.Length == 0 ? className : className + "(" + string.Join(", ", args) + ")";
+        }
+
+        public override string ToString() { return description; }
 
         public T GetStatic<T>(string fieldName)
         {
@@ -223,6 +232,12 @@ namespace UnityEngine
         {
             Call(methodName, args);
             return default(T);
+        }
+
+        /// <summary>A static method's result: an object that reads as "class.method(arguments)", else the default value.</summary>
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(description + "." + methodName, args) : default(T);
         }
     }
 
