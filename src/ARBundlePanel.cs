@@ -323,6 +323,7 @@ public class ARBundlePanel : MonoBehaviour
     {
         mode = ARItemPanel.Mode.Local;
         currentARItems = localARItem;
+        sysCode = 200;
         SwitchViewport(1);
         ShowPanel(true, "已下载资源");
     }

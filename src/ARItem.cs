@@ -132,6 +132,10 @@ public class ARItem : ARItemBase
         {
             assetBundle = AssetBundle.LoadFromFile(Application.streamingAssetsPath + "/AB/" +  bundlePath);
         }
+        if (assetBundle == null)
+        {
+            return;
+        }
 
         prefab = assetBundle.LoadAssetWithCheck<GameObject>(prefabPath);
         audioTap = assetBundle.LoadAssetWithCheck<AudioClip>(audioTapPath);

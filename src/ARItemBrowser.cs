@@ -219,9 +219,7 @@ public class ARItemBrowser : MonoBehaviour
         if (itemList.Count <= 0)
             return;
 
-        --currentIndex;
-        currentIndex = (currentIndex + itemList.Count) % itemList.Count;
-        DisplayARItem(currentIndex);
+        DisplayARItem((currentIndex - 1 + itemList.Count) % itemList.Count);
     }
 
     public void NextARItem()
@@ -229,9 +227,7 @@ public class ARItemBrowser : MonoBehaviour
         if (itemList.Count <= 0)
             return;
 
-        ++currentIndex;
-        currentIndex = currentIndex % itemList.Count;
-        DisplayARItem(currentIndex);
+        DisplayARItem((currentIndex + 1) % itemList.Count);
     }
 
     //重置到原始位置，建议放到onDisable中，可以保证重新进入恢复

@@ -163,6 +163,7 @@ public class ARItemPanel : MonoBehaviour
             if (rightBtn != null)
             {
                 rightBtn.gameObject.SetActive(true);
+                rightBtn.onClick.RemoveAllListeners();
                 rightBtn.onClick.AddListener(CancelDownload);
                 // Local and Update modes move the right button back to x 0, so this x applies only
                 // while downloading.
@@ -171,7 +172,7 @@ public class ARItemPanel : MonoBehaviour
             if (thumbnailBtn != null)
             {
                 // Stops the thumbnail from starting a second download while one is running.
-                thumbnailBtn.onClick.RemoveListener(Download);
+                thumbnailBtn.onClick.RemoveAllListeners();
             }
             if (leftBtn != null)
             {

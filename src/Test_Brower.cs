@@ -67,6 +67,8 @@ public class Test_Brower : MonoBehaviour
 
     public void turnAnimalLef()
     {
+        if (listItems.Count <= 0)
+            return;
         // Adding Count before the modulo keeps the index non-negative; with 5 items, 0 becomes 4.
         this.m_animalNum = ((--this.m_animalNum) + listItems.Count) % listItems.Count;
         // The argument is ignored; the single shown instance is destroyed.
@@ -75,6 +77,8 @@ public class Test_Brower : MonoBehaviour
     }
     public void turnAnimaRight()
     {
+        if (listItems.Count <= 0)
+            return;
         // Wraps past the last item back to 0; with 5 items, 4 becomes 0.
         this.m_animalNum = (++(this.m_animalNum)) % listItems.Count;
         this.DestroyAnimals(0);

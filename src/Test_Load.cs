@@ -19,6 +19,7 @@ public class Test_Load : MonoBehaviour
         // The JSON field names must match Test_ARItem's fields for JsonUtility to fill them.
         item = JsonUtility.FromJson<Test_ARItem>(json);
         Debug.Log("json load image:" + item.image);
+        bundle.Unload(false);
     }
     
 

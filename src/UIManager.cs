@@ -581,8 +581,9 @@ public class UIManager : MonoBehaviour
     {
         btnGrond.SetActive(true);
         arTypePanel.SetActive(false);
-        // LessBtn also runs on every item switch and auto-hide, so each call without a prior
-        // MoreBtn adds another listener.
+        // LessBtn also runs on every item switch and auto-hide, so the listener is removed before
+        // it is added and the button never holds two.
+        moreBtn.onClick.RemoveListener(MoreBtn);
         moreBtn.onClick.AddListener(MoreBtn);
         isMoreMode = false;
     }

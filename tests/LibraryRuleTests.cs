@@ -54,7 +54,7 @@ public class LibraryRuleTests : AppTest
     }
 
     [Fact]
-    public void UpdateCheckListsOnlyChangedVersionsAndAWebListKeepsTheUpdateRows()
+    public void UpdateCheckListsOnlyChangedVersionsAWebListKeepsTheUpdateRowsAndAnUpdatingRowOnlyCancels()
     {
         var list = JsonUtility.FromJson<ARList<ARItem>>(File.ReadAllText(Application.dataPath + "/Resources/arItemJson.json"));
         list.Add(new ARItem { arId = 2, name = "小狗", targetImagePath = "/targets/2.png", bundlePath = "/bundles/2.ab", prefabPath = "dog", audioCnPath = "dog_cn", version = "1" });
@@ -72,7 +72,16 @@ public class LibraryRuleTests : AppTest
         Frames(1);
         Assert.Equal("可更新资源", Title());
         Assert.Equal(new[] { "老鼠" }, RowNames());
-        Assert.Equal("更新", Row("老鼠").rightText.text);
+        var row = Row("老鼠");
+        Assert.Equal("更新", row.rightText.text);
+        // While the update downloads, the thumbnail does nothing and the right button only cancels.
+        row.rightBtn.onClick.Invoke();
+        row.thumbnailBtn.onClick.Invoke();
+        row.rightBtn.onClick.Invoke();
+        Assert.Equal(1, Count(Log, "删除AR资源包：1"));
+        Assert.DoesNotContain("ARBundle have downloaded or downloading", Log);
+        Assert.Equal("noDownloaded", row.downloadIcon.sprite.name);
+        Assert.Null(Manager.GetARBundleDownloader(1));
     }
 
     [Fact]

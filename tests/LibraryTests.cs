@@ -6,6 +6,9 @@ using Xunit;
 
 public class LibraryTests : AppTest
 {
+    /// <summary>Counts the rows the list panel makes from its row template.</summary>
+    class MadeRow : MonoBehaviour { public static int count; void Awake() { count++; } }
+
     // The tile's item must be in the handler's last fetched list, which the update check may have replaced.
     static void RecommendedInWebList()
     {
@@ -69,7 +72,12 @@ public class LibraryTests : AppTest
     {
         OpenMain();
         Settle();
+        // Each switch folds the type panel; one tap on more still opens it once.
+        for (int i = 0; i < 3; i++) Tap("NextButton");
+        Get<ARBundlePanel>("ARBundlePanel").arItemPanel.AddComponent<MadeRow>();
+        MadeRow.count = 0;
         Tap("MoreButton");
+        Assert.Equal(2, MadeRow.count);
         Func<ARTypeItem[]> types = () => Get<ARTypePanel>("TypePanel").content.GetComponentsInChildren<ARTypeItem>();
         RunUntil(() => types().Length == 2);
         Assert.Equal(new[] { "动物", "交通工具" }, types().Select(t => t.typeName.text));
@@ -194,7 +202,11 @@ public class LibraryTests : AppTest
         DownloadFromShop("小狗");
         var field = Get<InputField>("SearchField");
         field.text = "狗";
+        var mouse = Browser.CurrentARItem;
+        var mouseClip = mouse.AudioCn;
         Tap("NextButton");
+        // The item switched away from lets go of its assets: they load anew when asked for.
+        Assert.NotSame(mouseClip, mouse.AudioCn);
         Assert.Equal(new[] { "dog(Clone)", "小狗", "dog_cn", "" }, new[] { Model(), TextOf("Title"), Audio.clip.name, field.text });
         Assert.True(Audio.isPlaying);
         Assert.Null(Find("ParentsButton"));

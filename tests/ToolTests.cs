@@ -130,6 +130,11 @@ public class ToolTests : AppTest
         Assert.Equal("cat(Clone)", model());
         Manager.LoadARItem();
         Assert.Equal("mouse(Clone)", model());
+        Manager.DeleteARBundle(3);
+        Manager.DeleteARBundle(1);
+        brower.turnAnimaRight();
+        brower.turnAnimalLef();
+        Assert.Contains("没有资源包", Log);
     }
 
     [Fact]
