@@ -54,9 +54,9 @@ public class ARBundleHandler<T> where T : ARItemBase
 
     public void CancelAllDownloader()
     {
-        foreach (var right in new List<ARBundleDownloader<T>>(downloaderDict.Values))
+        foreach (var downloader in new List<ARBundleDownloader<T>>(downloaderDict.Values))
         {
-            right.CancelDownload();
+            downloader.CancelDownload();
         }
     }
 

@@ -56,10 +56,10 @@ public class ARTypePanel : MonoBehaviour
     {
         foreach (var type in arTypeList)
         {
-            GameObject ARTypeItem = Instantiate(arTypeItem);
-            ARTypeItem.transform.SetParent(content, false);
-            ARTypeItem.SetActive(true);
-            ARTypeItem.GetComponent<ARTypeItem>().SetProperty(content, type, this);
+            GameObject go = Instantiate(arTypeItem);
+            go.transform.SetParent(content, false);
+            go.SetActive(true);
+            go.GetComponent<ARTypeItem>().SetProperty(content, type, this);
         }
     }
 }
