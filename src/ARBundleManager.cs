@@ -93,10 +93,8 @@ public class ARBundleManager<T> where T : ARItemBase
             result = true;
 
             arHandler = new ARBundleHandler<T>(arBehaviour);
-            {
-                this.arItems = arHandler.ARItems;
-                arHandler.CheckARItemUpdate(arItems, CheckARItemUpdateCallback);
-            }
+            this.arItems = arHandler.ARItems;
+            arHandler.CheckARItemUpdate(arItems, CheckARItemUpdateCallback);
         }
 
         Configure(arBehaviour);

@@ -145,7 +145,7 @@ public class ARItemBrowser : MonoBehaviour
 
         if (id != IndexToId(currentIndex))
         {
-            oriArItem = idToARItemDict.GetValue((IndexToId(currentIndex)));
+            oriArItem = idToARItemDict.GetValue(IndexToId(currentIndex));
             currentIndex = IdToIndex(id);
         }
 

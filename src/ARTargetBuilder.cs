@@ -6,7 +6,7 @@ public class ARTargetBuilder : ARTargetBuilderBase<ARItem>
 {
     public override List<GameObject> ConstructARTarget(List<ARItem> arItems, ImageTrackerBehaviour imageTracker)
     {
-        List<GameObject> targets = new List<GameObject>(); ;
+        List<GameObject> targets = new List<GameObject>();
         foreach (ARItem item in arItems)
         {
             ARImageTargetBehaviour targetBehaviour;
