@@ -222,7 +222,7 @@ public class UIManager : MonoBehaviour
                         if (item.GetComponent<Button>() != null)
                         {
                             // Toggling the Button off and on refreshes its state after its Image
-                            // was re-enabled, as the existing note says.
+                            // was re-enabled.
                             item.GetComponent<Button>().enabled = false;
                             item.GetComponent<Button>().enabled = true;
                         }
