@@ -33,9 +33,6 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            if (obj == null) return "";
-            Type t = obj.GetType();
-            if (IsLeaf(t) || t.IsArray || IsList(t)) return "{}";
             var ms = new MemoryStream();
             var opt = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
             using (var w = new Utf8JsonWriter(ms, opt)) WriteObject(w, obj, 0);

@@ -82,8 +82,6 @@ namespace UnityEngine
         internal readonly bool asset;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asset)
@@ -202,7 +200,7 @@ namespace UnityEngine
         [SerializeField] Vector3 m_LocalScale = Vector3.one;
         Transform parentTransform;
 
-        public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+        public Transform parent { get { return parentTransform; } }
 
         public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 
@@ -226,8 +224,6 @@ namespace UnityEngine
 
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 pos = position;
@@ -243,12 +239,7 @@ namespace UnityEngine
             Player.Sync(gameObject);
         }
 
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Turn(Quaternion.Euler(eulers), relativeTo);
-        }
+        public void Rotate(Vector3 eulers) { Turn(Quaternion.Euler(eulers), Space.Self); }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {

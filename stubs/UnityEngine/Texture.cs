@@ -15,7 +15,6 @@ namespace UnityEngine
     public class Texture : Object
     {
         protected int m_Width, m_Height;
-        protected Texture() { name = ""; }
         public virtual int width { get { return m_Width; } }
         public virtual int height { get { return m_Height; } }
         public TextureWrapMode wrapMode { get; set; }
